@@ -309,6 +309,18 @@ namespace GalroLio
         [DllImport(IMPORT_NATIVE, EntryPoint = "GalroLioRegisterOnRecordResumedCallback")]
         private static extern void GalroLioRegisterOnRecordResumedCallback(GalroLioOnRecordResumedCallback callback);
 
+        // Kept for the life of the program: the native side holds only function pointers to them.
+        private static GalroLioLoginCallback sLoginCallback;
+        private static GalroLioPayCallback sPayCallback;
+        private static GalroLioQuitCallback sQuitCallback;
+        private static GalroLioExitCallback sExitCallback;
+        private static GalroLioPermissionCallback sPermissionCallback;
+        private static GalroLioSkuRequestCallback sSkuRequestCallback;
+        private static GalroLioPhoneLinkCallback sPhoneLinkCallback;
+        private static GalroLioRedeemCallback sRedeemCallback;
+        private static GalroLioOnPurchaseResumedCallback sOnPurchaseResumedCallback;
+        private static GalroLioOnRecordResumedCallback sOnRecordResumedCallback;
+
         /// <summary>
         /// The static constructor runs before the first use of any GalroLioSDK member. That
         /// guarantees every native reply already has a managed entry point registered before the
@@ -317,16 +329,16 @@ namespace GalroLio
         /// </summary>
         static GalroLioSDK()
         {
-            GalroLioRegisterLoginCallback(OnGalroLioLoginCallback);
-            GalroLioRegisterPayCallback(OnGalroLioPayCallback);
-            GalroLioRegisterQuitCallback(OnGalroLioQuitCallback);
-            GalroLioRegisterExitCallback(OnGalroLioExitCallback);
-            GalroLioRegisterPermissionCallback(OnGalroLioPermissionCallback);
-            GalroLioRegisterSkuRequestCallback(OnGalroLioSkuRequestCallback);
-            GalroLioRegisterPhoneLinkCallback(OnGalroLioPhoneLinkCallback);
-            GalroLioRegisterRedeemCallback(OnGalroLioRedeemCallback);
-            GalroLioRegisterOnPurchaseResumedCallback(OnGalroLioOnPurchaseResumeCallback);
-            GalroLioRegisterOnRecordResumedCallback(OnGalroLioOnRecordResumedCallback);
+            GalroLioRegisterLoginCallback(sLoginCallback = OnGalroLioLoginCallback);
+            GalroLioRegisterPayCallback(sPayCallback = OnGalroLioPayCallback);
+            GalroLioRegisterQuitCallback(sQuitCallback = OnGalroLioQuitCallback);
+            GalroLioRegisterExitCallback(sExitCallback = OnGalroLioExitCallback);
+            GalroLioRegisterPermissionCallback(sPermissionCallback = OnGalroLioPermissionCallback);
+            GalroLioRegisterSkuRequestCallback(sSkuRequestCallback = OnGalroLioSkuRequestCallback);
+            GalroLioRegisterPhoneLinkCallback(sPhoneLinkCallback = OnGalroLioPhoneLinkCallback);
+            GalroLioRegisterRedeemCallback(sRedeemCallback = OnGalroLioRedeemCallback);
+            GalroLioRegisterOnPurchaseResumedCallback(sOnPurchaseResumedCallback = OnGalroLioOnPurchaseResumeCallback);
+            GalroLioRegisterOnRecordResumedCallback(sOnRecordResumedCallback = OnGalroLioOnRecordResumedCallback);
         }
 
 

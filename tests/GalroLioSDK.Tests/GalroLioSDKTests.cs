@@ -118,6 +118,17 @@ namespace GalroLio.Tests
         }
 
         [Fact]
+        public void LoginRepliesAfterAGarbageCollection()
+        {
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+            GC.Collect();
+            GalroLioLogin();
+            PlayerLoop.RunFrame();
+            Assert.True(mLoginSuccess);
+        }
+
+        [Fact]
         public void SwitchRepliesWithTheNextUser()
         {
             GalroLioLogin();
