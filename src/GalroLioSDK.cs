@@ -347,7 +347,7 @@ namespace GalroLio
         private static extern IntPtr GalroLioGetTypeImpl();
         public static string GalroLioGetType()
         {
-            return Utils.PtrToString(GalroLioGetTypeImpl());
+            return Utils.PtrToString(GalroLioGetTypeImpl(), false);
         }
 
         // @Deprecated. Response String is locate on SDK
@@ -355,7 +355,7 @@ namespace GalroLio
         private static extern IntPtr GalroLioGetThirdPartyVersionImpl();
         public static string GalroLioGetThirdPartyVersion()
         {
-            return Utils.PtrToString(GalroLioGetThirdPartyVersionImpl());
+            return Utils.PtrToString(GalroLioGetThirdPartyVersionImpl(), false);
         }
 
         // @Deprecated. Response String is locate on SDK
@@ -363,7 +363,7 @@ namespace GalroLio
         private static extern IntPtr GalroLioGetChannelIDImpl();
         public static string GalroLioGetChannelID()
         {
-            return Utils.PtrToString(GalroLioGetChannelIDImpl());
+            return Utils.PtrToString(GalroLioGetChannelIDImpl(), false);
         }
 
         [DllImport(IMPORT_NATIVE, EntryPoint = "GalroLioShouldCheckPermissions")]
@@ -505,9 +505,9 @@ namespace GalroLio
         [MonoPInvokeCallback(typeof(GalroLioLoginCallback))]
         private static void OnGalroLioLoginCallback(bool success, IntPtr userPtr, GalroLioErrorCode errorCode, string errorMsg)
         {
+            GalroLioUser user = Utils.PtrToStructure<GalroLioUser>(userPtr);
             GalroLioSDKDispatcher.AddAction(() =>
             {
-                GalroLioUser user = Utils.PtrToStructure<GalroLioUser>(userPtr);
                 // The event is read when the queued action runs, not when the reply arrives. A
                 // handler subscribed in between still receives the reply.
                 if (OnGalroLioLogin != null)
@@ -574,7 +574,7 @@ namespace GalroLio
         }
 
         public static event GalroLioSkuRequestDelegate OnGalroLioSkuRequest;
-        [MonoPInvokeCallback(typeof(GalroLioPermissionCallback))]
+        [MonoPInvokeCallback(typeof(GalroLioSkuRequestCallback))]
         private static void OnGalroLioSkuRequestCallback(bool success, GalroLioErrorCode errorCode, string errorMsg, IntPtr skuItemsPtr, int skuItemsSize, [MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.LPStr, SizeParamIndex = 6)]string[] invalidProductIds, int invalidProductIdsSize)
         {
             // The SKU array is converted here, before queuing, for the same reason as the pay

@@ -71,6 +71,7 @@ static GalroLioStringCallback sOnRecordResumedCallback;
 static int sUserCount;
 static GalroLioUser *sCurrentUser;
 static GalroLioUser *sLastUser;
+static GalroLioUser sReplyUser;
 static int32_t sPaid;
 static char **sOwnedItemIds;
 static int32_t sOwnedItemCount;
@@ -88,10 +89,10 @@ void GalroLioRegisterRedeemCallback(GalroLioStringCallback callback) { sRedeemCa
 void GalroLioRegisterOnPurchaseResumedCallback(GalroLioOnPurchaseResumedCallback callback) { sOnPurchaseResumedCallback = callback; }
 void GalroLioRegisterOnRecordResumedCallback(GalroLioStringCallback callback) { sOnRecordResumedCallback = callback; }
 
-/* The C# side frees each returned string with FreeHGlobal, which is free() here. */
-char *GalroLioGetType(void) { return strdup("galroliosdk-stand-in"); }
-char *GalroLioGetThirdPartyVersion(void) { return strdup("0.1.0"); }
-char *GalroLioGetChannelID(void) { return strdup("local"); }
+/* The SDK owns the strings it returns: the C# side only copies them. */
+const char *GalroLioGetType(void) { return "galroliosdk-stand-in"; }
+const char *GalroLioGetThirdPartyVersion(void) { return "0.1.0"; }
+const char *GalroLioGetChannelID(void) { return "local"; }
 int32_t QUARORIOGetInitErrorCode(void) { return kGalroLioErrorCodeSuccess; }
 
 int32_t GalroLioShouldCheckPermissions(void) { return 1; }
@@ -116,7 +117,8 @@ static char *Format(const char *format, int id)
     return strdup(buffer);
 }
 
-/* Each user stays allocated: the login reply reads it only when the game's next frame runs. */
+/* Each user stays allocated for the user getters. The login reply's user is the SDK's own and
+ * lives only while the callback runs: it is cleared once the callback returns. */
 static void SignInNextUser(void)
 {
     GalroLioUser *user = malloc(sizeof *user);
@@ -126,7 +128,9 @@ static void SignInNextUser(void)
     user->userName = Format("player%d", id);
     user->avatarUrl = Format("avatar/%d.png", id);
     sCurrentUser = sLastUser = user;
-    sLoginCallback(1, user, kGalroLioErrorCodeSuccess, NULL);
+    sReplyUser = *user;
+    sLoginCallback(1, &sReplyUser, kGalroLioErrorCodeSuccess, NULL);
+    memset(&sReplyUser, 0, sizeof sReplyUser);
 }
 
 void GalroLioLogin(void) { SignInNextUser(); }
