@@ -29,8 +29,7 @@ namespace GalroLio
         /// </summary>
         public static T PtrToStructure<T>(IntPtr ptr, bool shouldFree = false) where T : struct
         {
-            IntPtr zero = IntPtr.Zero;
-            if (!zero.Equals(ptr))
+            if (ptr != IntPtr.Zero)
             {
                 T result = (T)Marshal.PtrToStructure(ptr, typeof(T));
                 if (shouldFree)
@@ -52,8 +51,7 @@ namespace GalroLio
         /// </summary>
         public static T[] PtrToStructureArray<T>(IntPtr ptr, int size, bool shouldFree = false) where T : struct
         {
-            IntPtr zero = IntPtr.Zero;
-            if (!zero.Equals(ptr))
+            if (ptr != IntPtr.Zero)
             {
                 if (size > 0)
                 {
@@ -83,8 +81,7 @@ namespace GalroLio
         /// </summary>
         public static string PtrToString(IntPtr ptr, bool shouldFree = true)
         {
-            IntPtr zero = IntPtr.Zero;
-            if (!zero.Equals(ptr))
+            if (ptr != IntPtr.Zero)
             {
                 int length = 0;
                 while (Marshal.ReadByte(ptr, length) != 0)
